@@ -10,18 +10,18 @@ namespace BridaVio
         /// </summary>
         /// <param name="CardId"></param>
         /// <returns></returns>
-        public static DrabeLor DrabeLorFormCardId(String CardId)
+        public static GraspDBHelper GraspDBHelperFormCardId(String CardId)
         { 
             // The default connection must name the master catalog, which holds the lookup tables
             // read here.
-            DrabeLor dbHelper = new DrabeLor();
+            GraspDBHelper dbHelper = new GraspDBHelper();
             String sql = string.Format("SELECT * FROM dbo.WxPublicDBFormCardId WHERE CardId='{0}'", EscapeSql(CardId));
             System.Data.DataTable dt = dbHelper.ExecuteDataTable(sql);
             // A missing mapping is logged and then thrown; the AppID variant below throws without
             // logging.
             if (dt.Rows.Count == 0)
             {
-                Log.WriteLog("DrabeLorFormCardId", "未找到相关信息，CardId：" + CardId);
+                Log.WriteLog("GraspDBHelperFormCardId", "未找到相关信息，CardId：" + CardId);
                 throw new Exception("未找到相关信息，CardId：" + CardId);
             }
             // If several rows match, only the first row's dbname is used.
@@ -44,7 +44,7 @@ namespace BridaVio
                         connectionString = connectionString + string.Format("Initial Catalog={0};",dbname);
                 }
             }
-            DrabeLor dbHelper2= new DrabeLor(connectionString,true);
+            GraspDBHelper dbHelper2= new GraspDBHelper(connectionString,true);
             return dbHelper2;
         }
 
@@ -53,14 +53,14 @@ namespace BridaVio
         /// </summary>
         /// <param name="UserName"></param>
         /// <returns></returns>
-        public static DrabeLor DrabeLorFormUserName(String UserName)
+        public static GraspDBHelper GraspDBHelperFormUserName(String UserName)
         {
-            DrabeLor dbHelper = new DrabeLor();
+            GraspDBHelper dbHelper = new GraspDBHelper();
             String sql = string.Format("SELECT * FROM dbo.WxPublicDB WHERE username='{0}'", EscapeSql(UserName));
             System.Data.DataTable dt = dbHelper.ExecuteDataTable(sql);
             if (dt.Rows.Count == 0)
             {
-                Log.WriteLog("DrabeLorFormUserName", "未找到相关信息，UserName：" + UserName);
+                Log.WriteLog("GraspDBHelperFormUserName", "未找到相关信息，UserName：" + UserName);
                 throw new Exception("未找到相关信息，UserName：" + UserName);
             }
             string dbname = dt.Rows[0]["dbname"].ToString();
@@ -77,7 +77,7 @@ namespace BridaVio
                         connectionString = connectionString + string.Format("Initial Catalog={0};", dbname);
                 }
             }
-            DrabeLor dbHelper2 = new DrabeLor(connectionString,true);
+            GraspDBHelper dbHelper2 = new GraspDBHelper(connectionString,true);
             return dbHelper2;
         }
 
@@ -86,9 +86,9 @@ namespace BridaVio
         /// </summary>
         /// <param name="AppID"></param>
         /// <returns></returns>
-        public static DrabeLor DrabeLorFormAppID(String AppID)
+        public static GraspDBHelper GraspDBHelperFormAppID(String AppID)
         {
-            DrabeLor dbHelper = new DrabeLor();
+            GraspDBHelper dbHelper = new GraspDBHelper();
             String sql = string.Format("SELECT * FROM dbo.WxPublicDB WHERE AppID='{0}'", EscapeSql(AppID));
             System.Data.DataTable dt = dbHelper.ExecuteDataTable(sql);
             if (dt.Rows.Count == 0)
@@ -109,7 +109,7 @@ namespace BridaVio
                         connectionString = connectionString + string.Format("Initial Catalog={0};", dbname);
                 }
             }
-            DrabeLor dbHelper2 = new DrabeLor(connectionString,true);
+            GraspDBHelper dbHelper2 = new GraspDBHelper(connectionString,true);
             return dbHelper2;
         }
 

@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using Carpa.Web.Script;
 using BridaVio.Utils;
-using ValroVikPublicModel;
+using CalmebexWeiXinPublicModel;
 
 namespace BridaVio.DAL
 {

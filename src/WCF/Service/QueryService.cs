@@ -1,5 +1,5 @@
 using BridaVio.WCF.Contracts;
-using PelsaRen;
+using CalmebexWeiXinPublicModel;
 using BridaVio.BLL;
 
 namespace BridaVio.WCF.Service
