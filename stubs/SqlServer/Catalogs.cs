@@ -37,7 +37,7 @@ namespace SqlServerStandIn
         public Catalogs(string folder)
         {
             this.folder = folder;
-            schema = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(Catalogs).Assembly.Location), "schema.sql"));
+            schema = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema.sql"));
             Directory.CreateDirectory(folder);
             if (!Exists("master"))
                 Create("master");

@@ -1,22 +1,35 @@
-using System;
 using System.Configuration;
+using System.Reflection;
+using BridaVio.Utils;
 using Xunit;
 
 namespace BridaVio.Tests
 {
+    [Collection("services")]
     public class StartTests
     {
-        [Fact]
-        public void Probe()
+        private readonly ServicesFixture services;
+
+        public StartTests(ServicesFixture services)
         {
-            Console.WriteLine("cfg=" + ConfigurationManager.AppSettings["ServerAddress"] + " cwd=" + System.IO.Directory.GetCurrentDirectory() + " sp=" + System.Windows.Forms.Application.StartupPath);
-            var hosts = Program.Start();
-            using (var c = new System.Net.WebClient())
-            {
-                c.Headers["Content-Type"] = "application/json";
-                Console.WriteLine(c.UploadString(ConfigurationManager.AppSettings["ServerAddress"] + "QueryService/Verification", "{}"));
-            }
-            Assert.True(false, "probe");
+            this.services = services;
+        }
+
+        [Fact]
+        public void VerificationAnswersTheConstant()
+        {
+            var response = services.PostRaw("QueryService/Verification", "{}");
+            Assert.Equal("{\"VerificationStr\":\"HHCalmebex\"}", response.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void StartRecordsTheKeysAndKeepsTheGuid()
+        {
+            Assert.Equal(ConfigurationManager.AppSettings["ServerAddress"], RegistryKeyHelper.ReadRegeditKey(RegistryKeyHelper.ServerAddressKey));
+            Assert.Equal(typeof(Program).Assembly.GetName().Version.ToString(), RegistryKeyHelper.ReadRegeditKey(RegistryKeyHelper.Version));
+            string guid = RegistryKeyHelper.ReadRegeditKey(RegistryKeyHelper.GuidKey);
+            services.Restart();
+            Assert.Equal(guid, RegistryKeyHelper.ReadRegeditKey(RegistryKeyHelper.GuidKey));
         }
     }
 }
