@@ -24,7 +24,7 @@ namespace BridaVio.Utils
             // clock separately, so a line written at midnight can land in the next day's file.
             string file = path + "/" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
             StreamWriter sw = File.AppendText(file);
-            string str = time + (isError ? " ERROR " : "") + className + " : " + content;
+            string str = time + (isError ? " ERROR " : " ") + className + " : " + content;
             sw.WriteLine(str);
             sw.Close();
         }

@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Windows.Forms;
 using Xunit;
 
 namespace BridaVio.Tests
@@ -167,10 +164,10 @@ namespace BridaVio.Tests
         [Fact]
         public void AnUnknownUserNameIsAFaultAndLogged()
         {
-            var response = services.PostRaw("QueryService/GetBaseInfo", "{\"baseinfo\": {\"UserName\": \"nobody\", \"OpenID\": \"o-1\"}}");
+            string user = "nobody-" + System.Guid.NewGuid().ToString("N");
+            var response = services.PostRaw("QueryService/GetBaseInfo", "{\"baseinfo\": {\"UserName\": \"" + user + "\", \"OpenID\": \"o-1\"}}");
             Assert.False(response.IsSuccessStatusCode);
-            string log = File.ReadAllText(Application.StartupPath + "/Logs/" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
-            Assert.Contains("未找到相关信息，UserName：nobody", log);
+            Assert.Contains(" ERROR GraspDBHelperFormUserName : 未找到相关信息，UserName：" + user, ServicesFixture.TodaysLog());
         }
     }
 }

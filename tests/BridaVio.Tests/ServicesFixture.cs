@@ -74,6 +74,11 @@ namespace BridaVio.Tests
             return body.Length == 0 ? null : JObject.Parse(body);
         }
 
+        public static string TodaysLog()
+        {
+            return File.ReadAllText(System.Windows.Forms.Application.StartupPath + "/Logs/" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+        }
+
         public void Dispose()
         {
             hosts.ForEach(h => h.Close());

@@ -1,5 +1,4 @@
 using System.Configuration;
-using System.Reflection;
 using BridaVio.Utils;
 using Xunit;
 
@@ -23,12 +22,13 @@ namespace BridaVio.Tests
         }
 
         [Fact]
-        public void StartRecordsTheKeysAndKeepsTheGuid()
+        public void StartRecordsTheKeysLogsAndKeepsTheGuid()
         {
             Assert.Equal(ConfigurationManager.AppSettings["ServerAddress"], RegistryKeyHelper.ReadRegeditKey(RegistryKeyHelper.ServerAddressKey));
             Assert.Equal(typeof(Program).Assembly.GetName().Version.ToString(), RegistryKeyHelper.ReadRegeditKey(RegistryKeyHelper.Version));
             string guid = RegistryKeyHelper.ReadRegeditKey(RegistryKeyHelper.GuidKey);
             services.Restart();
+            Assert.EndsWith(" Program : 服务已启动：" + ConfigurationManager.AppSettings["ServerAddress"], ServicesFixture.TodaysLog().TrimEnd());
             Assert.Equal(guid, RegistryKeyHelper.ReadRegeditKey(RegistryKeyHelper.GuidKey));
         }
     }
