@@ -86,8 +86,18 @@ namespace SqlServerStandIn
                         {
                             case PreLogin: PreLoginReply(w); break;
                             case Login7: if (!LoginReply(message, w)) { Send(w); return; } break;
-                            case Batch: RunBatch(message, w); break;
-                            case Rpc: RunRpc(message, w); break;
+                            case Batch:
+                            case Rpc:
+                                try
+                                {
+                                    if (type == Batch) RunBatch(message, w); else RunRpc(message, w);
+                                }
+                                catch (SqlError ex)
+                                {
+                                    w.Error(ex.Number, 16, ex.Message);
+                                    w.Done(type == Batch ? DoneToken : DoneProc, Failed, 0, 0);
+                                }
+                                break;
                             case Attention: w.Done(DoneToken, Attn, 0, 0); break;
                             default: w.Done(DoneToken, 0, 0, 0); break;
                         }
@@ -229,17 +239,7 @@ namespace SqlServerStandIn
             private void Run(string sql, IDictionary<string, object> parameters, TokenWriter w, byte done)
             {
                 List<ResultSet> results = new List<ResultSet>();
-                int changed;
-                try
-                {
-                    changed = server.Catalogs.Execute(database, sql, parameters, results);
-                }
-                catch (SqlError ex)
-                {
-                    w.Error(ex.Number, 16, ex.Message);
-                    w.Done(done, Failed, 0, 0);
-                    return;
-                }
+                int changed = server.Catalogs.Execute(database, sql, parameters, results);
                 foreach (ResultSet set in results)
                 {
                     w.Results(set);
@@ -265,17 +265,7 @@ namespace SqlServerStandIn
                 Dictionary<string, object> outputs = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 foreach (RpcReader.Parameter p in parameters)
                     args[p.Name] = p.Value;
-                int status;
-                try
-                {
-                    status = server.Catalogs.ExecuteProcedure(database, name, args, outputs);
-                }
-                catch (SqlError ex)
-                {
-                    w.Error(ex.Number, 16, ex.Message);
-                    w.Done(DoneProc, Failed, 0, 0);
-                    return;
-                }
+                int status = server.Catalogs.ExecuteProcedure(database, name, args, outputs);
                 w.Bytes(0x79);
                 w.Int(status);
                 for (int i = 0; i < parameters.Count; i++)

@@ -21,6 +21,12 @@ namespace BridaVio.Tests
         }
 
         [Fact]
+        public void AFailingLoginDoesNotOpen()
+        {
+            Assert.False(DBHelper.OpenConnection(services.SqlAddress, "sa", "wrong"));
+        }
+
+        [Fact]
         public void AGoodLoginIsSavedAndClosesTheDialog()
         {
             File.Delete(Directory.GetCurrentDirectory() + DBHelper.SettingsPath);
