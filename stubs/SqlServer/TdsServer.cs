@@ -364,7 +364,7 @@ namespace SqlServerStandIn
                             default: return BitConverter.ToInt64(m, at - 8);
                         }
                     default:
-                        throw new IOException("Parameter type 0x" + type.ToString("X2") + " is not supported.");
+                        throw new SqlError(8016, "Parameter type 0x" + type.ToString("X2") + " is not supported.");
                 }
             }
         }
