@@ -94,9 +94,7 @@ namespace BridaVio
                 {
                     cmd.Parameters.AddRange(parameters.ToArray());
                     parameters.Clear();
-                    T result = run(cmd);
-                    cmd.Parameters.Clear();
-                    return result;
+                    return run(cmd);
                 }
             }
             finally

@@ -152,7 +152,7 @@ namespace SqlServerStandIn
             object cardType = Command(db, "SELECT CardTypeID FROM WxPublicCardBind WHERE CardID = @wxCardID", args).ExecuteScalar();
             if (cardType == null)
                 return -2;
-            long cardId = Convert.ToInt64(Command(db, "SELECT IFNULL(MAX(CardID), 0) + 1 FROM VIPCards", args).ExecuteScalar());
+            long cardId = Convert.ToInt64(Command(db, "SELECT IFNULL(MAX(CardID), 0) + 1 FROM VIPCards", null).ExecuteScalar());
             Dictionary<string, object> values = new Dictionary<string, object>(args, StringComparer.OrdinalIgnoreCase);
             values["NewCardID"] = cardId;
             values["NewCardNo"] = "WX" + cardId.ToString("D8");
