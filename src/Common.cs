@@ -29,9 +29,9 @@ namespace BridaVio
             string connectionString = "";
             string[] temps = null;
             temps = dbHelper.ConnectionString.Split(';');
-            // With four or fewer segments nothing is copied, and an empty connection string is
+            // With fewer than four segments nothing is copied, and an empty connection string is
             // passed on.
-            if (temps.Length>4)
+            if (temps.Length>=4)
             {
                 for(int i=0;i<temps.Length;i++)
                 {
@@ -67,7 +67,7 @@ namespace BridaVio
             string connectionString = "";
             string[] temps = null;
             temps = dbHelper.ConnectionString.Split(';');
-            if (temps.Length > 4)
+            if (temps.Length >= 4)
             {
                 for (int i = 0; i < temps.Length; i++)
                 {
@@ -99,7 +99,7 @@ namespace BridaVio
             string connectionString = "";
             string[] temps = null;
             temps = dbHelper.ConnectionString.Split(';');
-            if (temps.Length > 4)
+            if (temps.Length >= 4)
             {
                 for (int i = 0; i < temps.Length; i++)
                 {

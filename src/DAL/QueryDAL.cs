@@ -137,9 +137,9 @@ namespace BridaVio.DAL
 
 
                     #region 查询会员卡
-                    string vipcard = " SELECT  DISTINCT  vc.CardID FROM    dbo.VIPCards vc ";
+                    string vipcard = " SELECT  DISTINCT  wt.CardID FROM    dbo.VIPCards vc ";
                     vipcard += " LEFT JOIN dbo.VIPCardTypes vt ON vc.CardTypeID = vt.CardTypeID ";
-                    vipcard += string.Format(" LEFT JOIN dbo.WxPublicCardBind wt ON vt.CardTypeID = wt.CardTypeID WHERE   vc.CardID =  '{0}' ", SqlText(vipcardid));
+                    vipcard += string.Format(" JOIN dbo.WxPublicCardBind wt ON vt.CardTypeID = wt.CardTypeID WHERE   vc.CardID =  '{0}' ", SqlText(vipcardid));
                     DataTable dtcard = dbhelper.ExecuteDataTable(vipcard);
                     if (dtcard.Rows.Count == 0)
                     {
@@ -397,7 +397,7 @@ namespace BridaVio.DAL
                     string code = dt1.Rows[0]["wxcardcode"].ToString();
                     if (string.IsNullOrEmpty(code))
                     {
-                        DataTable dt2 = dbhepler.ExecuteDataTable(string.Format("SELECT w.CardID FROM dbo.VIPCards c  LEFT JOIN dbo.WxPublicCardBind w ON w.CardTypeID = c.CardTypeID WHERE c.wxopenid = '{0}'", SqlText(autobindinfo.OpenID)));
+                        DataTable dt2 = dbhepler.ExecuteDataTable(string.Format("SELECT w.CardID FROM dbo.VIPCards c  JOIN dbo.WxPublicCardBind w ON w.CardTypeID = c.CardTypeID WHERE c.wxopenid = '{0}'", SqlText(autobindinfo.OpenID)));
                         if (dt2.Rows.Count == 0)
                         {
                             data.ResultMessage = "您的会员卡类型，商户尚未绑定会员卡，请联系商家处理！";

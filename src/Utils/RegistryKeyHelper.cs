@@ -19,6 +19,8 @@ namespace BridaVio.Utils
             // calls are harmless.
             RegistryKey hkml = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             RegistryKey item = hkml.CreateSubKey(@"SOFTWARE\BridaVio");
+            item.Close();
+            hkml.Close();
         }
 
 
@@ -33,6 +35,7 @@ namespace BridaVio.Utils
             // administrator rights.
             RegistryKey item = hkml.OpenSubKey(@"SOFTWARE\BridaVio", true);
             item.SetValue(Key, Value);
+            item.Close();
             hkml.Close();
         }
 
@@ -47,6 +50,7 @@ namespace BridaVio.Utils
             // throws.
             string Val = item.GetValue(Key).ToString();
             item.Close();
+            hkml.Close();
             return Val;
 
         }
@@ -68,11 +72,13 @@ namespace BridaVio.Utils
                 if (keyName == "BridaVio")
                 //判断子项的名称，如果跟预定义的名称一样，则表示注册表信息已经写入  
                 {
+                    software.Close();
                     hkml.Close();
                     return true;
                 }
             }
 
+            software.Close();
             hkml.Close();
             return false;
         }
@@ -97,11 +103,13 @@ namespace BridaVio.Utils
                 if (keyName == Key)
                 //判断值的名称，如果跟预定义的名称一样，则表示注册表信息已经写入  
                 {
+                    software.Close();
                     hkml.Close();
                     return true;
                 }
             }
 
+            software.Close();
             hkml.Close();
             return false;
         }
