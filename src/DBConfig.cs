@@ -11,7 +11,7 @@ namespace BridaVio
     {
         #region 定义属性
         private GroupBox groupBox1;
-        private IContainer components = (IContainer)null;
+        private IContainer components = null;
         private string defaultPath = string.Empty;
         /// <summary>
         /// Set to true only after a successful save. Being static, it stays true for the rest of
@@ -54,15 +54,15 @@ namespace BridaVio
             this.groupBox1.SuspendLayout();
             this.SuspendLayout();
 
-            this.groupBox1.Controls.Add((Control)this.btnCancel);
-            this.groupBox1.Controls.Add((Control)this.btnEncrypt);
-            this.groupBox1.Controls.Add((Control)this.textBoxPaw);
-            this.groupBox1.Controls.Add((Control)this.textBoxServer);
-            this.groupBox1.Controls.Add((Control)this.textBoxUserID);
-            this.groupBox1.Controls.Add((Control)this.listBoxServer);
-            this.groupBox1.Controls.Add((Control)this.labelServer);
-            this.groupBox1.Controls.Add((Control)this.labelUserName);
-            this.groupBox1.Controls.Add((Control)this.labelPaw);
+            this.groupBox1.Controls.Add(this.btnCancel);
+            this.groupBox1.Controls.Add(this.btnEncrypt);
+            this.groupBox1.Controls.Add(this.textBoxPaw);
+            this.groupBox1.Controls.Add(this.textBoxServer);
+            this.groupBox1.Controls.Add(this.textBoxUserID);
+            this.groupBox1.Controls.Add(this.listBoxServer);
+            this.groupBox1.Controls.Add(this.labelServer);
+            this.groupBox1.Controls.Add(this.labelUserName);
+            this.groupBox1.Controls.Add(this.labelPaw);
 
             this.groupBox1.Location = new Point(12, 12);
             this.groupBox1.Name = "groupBox1";
@@ -138,7 +138,7 @@ namespace BridaVio
             this.AutoScaleDimensions = new SizeF(6f, 12f);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new Size(401, 242);
-            this.Controls.Add((Control)this.groupBox1);
+            this.Controls.Add(this.groupBox1);
             this.Name = "DBConfig";
             this.Text = "数据库连接工具";
             this.groupBox1.ResumeLayout(false);
@@ -188,14 +188,14 @@ namespace BridaVio
             else
             {
                 // Settings are saved only after a connection with these exact values succeeds.
-                if (!DBHelper.OpenConnection(this.textBoxServer.Text.ToString(), this.textBoxUserID.Text.ToString(), this.textBoxPaw.Text.ToString()))
+                if (!DBHelper.OpenConnection(this.textBoxServer.Text, this.textBoxUserID.Text, this.textBoxPaw.Text))
                 {
                     MessageBox.Show("数据库连接未成功，不能进行配置，请先连接数据库！", "提示");
                 }
                 else
                 {
-                    string connectionString = DBHelper.BuildConnectionString(this.textBoxServer.Text.ToString(), "master", this.textBoxUserID.Text.ToString(), this.textBoxPaw.Text.ToString(), 30);
-                    if (EncryptHelper.encrypt(this.defaultPath, this.textBoxServer.Text.ToString(), this.textBoxUserID.Text.ToString(), this.textBoxPaw.Text.ToString()))
+                    string connectionString = DBHelper.BuildConnectionString(this.textBoxServer.Text, "master", this.textBoxUserID.Text, this.textBoxPaw.Text, 30);
+                    if (EncryptHelper.encrypt(this.defaultPath, this.textBoxServer.Text, this.textBoxUserID.Text, this.textBoxPaw.Text))
                     {
                         DBConfig.config = true;
                         base.Close();

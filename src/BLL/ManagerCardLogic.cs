@@ -34,7 +34,7 @@ namespace BridaVio.BLL
             // the remote side.
             if (response.IsSuccessStatusCode)
             {
-                var result = (MemberCardData)response.Content.ReadAsAsync<MemberCardData>().Result;
+                var result = response.Content.ReadAsAsync<MemberCardData>().Result;
 
                 return result;
             }
@@ -71,7 +71,7 @@ namespace BridaVio.BLL
 
             if (response.IsSuccessStatusCode)
             {
-                var result = (MemberCardData)response.Content.ReadAsAsync<MemberCardData>().Result;
+                var result = response.Content.ReadAsAsync<MemberCardData>().Result;
 
                 return result;
             }
@@ -105,7 +105,7 @@ namespace BridaVio.BLL
 
             if (response.IsSuccessStatusCode)
             {
-                var result = (UpdateImageResultData)response.Content.ReadAsAsync<UpdateImageResultData>().Result;
+                var result = response.Content.ReadAsAsync<UpdateImageResultData>().Result;
 
                 return result;
             }
@@ -139,7 +139,7 @@ namespace BridaVio.BLL
 
             if (response.IsSuccessStatusCode)
             {
-                var result = (QRCardResultData)response.Content.ReadAsAsync<QRCardResultData>().Result;
+                var result = response.Content.ReadAsAsync<QRCardResultData>().Result;
 
                 return result;
             }
@@ -173,7 +173,7 @@ namespace BridaVio.BLL
 
             if (response.IsSuccessStatusCode)
             {
-                var result = (ResultData)response.Content.ReadAsAsync<ResultData>().Result;
+                var result = response.Content.ReadAsAsync<ResultData>().Result;
 
                 return result;
             }

@@ -52,7 +52,7 @@ namespace BridaVio.BLL
 
             if (response.IsSuccessStatusCode)
             {
-                result = (ResultData)response.Content.ReadAsAsync<ResultData>().Result;
+                result = response.Content.ReadAsAsync<ResultData>().Result;
                 return result;
             }
             else

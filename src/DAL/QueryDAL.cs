@@ -485,7 +485,7 @@ namespace BridaVio.DAL
             using (GraspDBHelper dbhelper = string.IsNullOrEmpty(detailinfo.UserName) ? Common.GraspDBHelperFormCardId(detailinfo.CardID) : Common.GraspDBHelperFormUserName(detailinfo.UserName))
             {
                 dbhelper.AddParameter("@openid", openid);
-                var dt = dbhelper.ExecuteDataTable(strsql.ToString());
+                var dt = dbhelper.ExecuteDataTable(strsql);
                 if (dt.Rows.Count == 0)
                 {
                     data.Result = -1;
