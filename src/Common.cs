@@ -27,8 +27,7 @@ namespace BridaVio
             // If several rows match, only the first row's dbname is used.
             string dbname = dt.Rows[0]["dbname"].ToString();
             string connectionString = "";
-            string[] temps = null;
-            temps = dbHelper.ConnectionString.Split(';');
+            string[] temps = dbHelper.ConnectionString.Split(';');
             // With fewer than four segments nothing is copied, and an empty connection string is
             // passed on.
             if (temps.Length>=4)
@@ -44,8 +43,7 @@ namespace BridaVio
                         connectionString = connectionString + string.Format("Initial Catalog={0};",dbname);
                 }
             }
-            GraspDBHelper dbHelper2= new GraspDBHelper(connectionString,true);
-            return dbHelper2;
+            return new GraspDBHelper(connectionString,true);
         }
 
         /// <summary>
@@ -65,8 +63,7 @@ namespace BridaVio
             }
             string dbname = dt.Rows[0]["dbname"].ToString();
             string connectionString = "";
-            string[] temps = null;
-            temps = dbHelper.ConnectionString.Split(';');
+            string[] temps = dbHelper.ConnectionString.Split(';');
             if (temps.Length >= 4)
             {
                 for (int i = 0; i < temps.Length; i++)
@@ -77,8 +74,7 @@ namespace BridaVio
                         connectionString = connectionString + string.Format("Initial Catalog={0};", dbname);
                 }
             }
-            GraspDBHelper dbHelper2 = new GraspDBHelper(connectionString,true);
-            return dbHelper2;
+            return new GraspDBHelper(connectionString,true);
         }
 
         /// <summary>
@@ -97,8 +93,7 @@ namespace BridaVio
             }
             string dbname = dt.Rows[0]["dbname"].ToString();
             string connectionString = "";
-            string[] temps = null;
-            temps = dbHelper.ConnectionString.Split(';');
+            string[] temps = dbHelper.ConnectionString.Split(';');
             if (temps.Length >= 4)
             {
                 for (int i = 0; i < temps.Length; i++)
@@ -109,8 +104,7 @@ namespace BridaVio
                         connectionString = connectionString + string.Format("Initial Catalog={0};", dbname);
                 }
             }
-            GraspDBHelper dbHelper2 = new GraspDBHelper(connectionString,true);
-            return dbHelper2;
+            return new GraspDBHelper(connectionString,true);
         }
 
         /// <summary>

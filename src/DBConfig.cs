@@ -194,7 +194,6 @@ namespace BridaVio
                 }
                 else
                 {
-                    string connectionString = DBHelper.BuildConnectionString(this.textBoxServer.Text, "master", this.textBoxUserID.Text, this.textBoxPaw.Text, 30);
                     if (EncryptHelper.encrypt(this.defaultPath, this.textBoxServer.Text, this.textBoxUserID.Text, this.textBoxPaw.Text))
                     {
                         DBConfig.config = true;
@@ -202,8 +201,6 @@ namespace BridaVio
                     }
                     else
                         MessageBox.Show("数据库配置失败！", "提示");
-
-                    Dictionary<string, string> connectData = EncryptHelper.DecryptSplit(EncryptHelper.Decrypt(System.IO.Directory.GetCurrentDirectory() + this.defaultPath));
                 }
             }
         }

@@ -31,8 +31,7 @@ namespace BridaVio.BLL
           // Result = 1, with the status code and reason in the message.
           if (response.IsSuccessStatusCode)
           {
-              result = response.Content.ReadAsAsync<ResultData>().Result;
-              return result;
+              return response.Content.ReadAsAsync<ResultData>().Result;
           }
           else
           {
@@ -57,8 +56,7 @@ namespace BridaVio.BLL
             var response = httpClient.PostAsJsonAsync<DelWxVipCardInfo>("api/Management/DelWxCardInfo", CardInfo).Result;
             if (response.IsSuccessStatusCode)
             {
-                result = response.Content.ReadAsAsync<ResultData>().Result;
-                return result;
+                return response.Content.ReadAsAsync<ResultData>().Result;
             }
             else
             {
@@ -85,8 +83,7 @@ namespace BridaVio.BLL
             var response = httpClient.PostAsync("api/Management/UpdateFile", fileinfo,new JsonMediaTypeFormatter()).Result;
             if (response.IsSuccessStatusCode)
             {
-                result = response.Content.ReadAsAsync<ResultData>().Result;
-                return result;
+                return response.Content.ReadAsAsync<ResultData>().Result;
             }
             else
             {

@@ -34,9 +34,7 @@ namespace BridaVio.BLL
             // the remote side.
             if (response.IsSuccessStatusCode)
             {
-                var result = response.Content.ReadAsAsync<MemberCardData>().Result;
-
-                return result;
+                return response.Content.ReadAsAsync<MemberCardData>().Result;
             }
             else
             {
@@ -71,9 +69,7 @@ namespace BridaVio.BLL
 
             if (response.IsSuccessStatusCode)
             {
-                var result = response.Content.ReadAsAsync<MemberCardData>().Result;
-
-                return result;
+                return response.Content.ReadAsAsync<MemberCardData>().Result;
             }
             else
             {
@@ -105,9 +101,7 @@ namespace BridaVio.BLL
 
             if (response.IsSuccessStatusCode)
             {
-                var result = response.Content.ReadAsAsync<UpdateImageResultData>().Result;
-
-                return result;
+                return response.Content.ReadAsAsync<UpdateImageResultData>().Result;
             }
             else
             {
@@ -139,9 +133,7 @@ namespace BridaVio.BLL
 
             if (response.IsSuccessStatusCode)
             {
-                var result = response.Content.ReadAsAsync<QRCardResultData>().Result;
-
-                return result;
+                return response.Content.ReadAsAsync<QRCardResultData>().Result;
             }
             else
             {
@@ -173,9 +165,7 @@ namespace BridaVio.BLL
 
             if (response.IsSuccessStatusCode)
             {
-                var result = response.Content.ReadAsAsync<ResultData>().Result;
-
-                return result;
+                return response.Content.ReadAsAsync<ResultData>().Result;
             }
             else
             {

@@ -21,7 +21,6 @@ namespace BridaVio.BLL
         /// <param name="info"></param>
         public static void SendTemplateMessage(TemplateMessageInfo info)
         {
-            ResultData result = new ResultData();
             var client = new HttpClient
             {
                 BaseAddress = new Uri(ConfigurationManager.AppSettings["WebApiUrl"]),
@@ -52,8 +51,7 @@ namespace BridaVio.BLL
 
             if (response.IsSuccessStatusCode)
             {
-                result = response.Content.ReadAsAsync<ResultData>().Result;
-                return result;
+                return response.Content.ReadAsAsync<ResultData>().Result;
             }
             else
             {

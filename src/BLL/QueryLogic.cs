@@ -36,7 +36,7 @@ namespace BridaVio.BLL
         {
             VipCardResultData vipcardresultdata = new VipCardResultData();
             DAL.QueryDAL dal = new DAL.QueryDAL();
-            System.Collections.Generic.Dictionary<string, object> dic = dal.CreateVipCard(CardInfo);
+            Dictionary<string, object> dic = dal.CreateVipCard(CardInfo);
             // The data layer must put a boxed int under "result". A missing key throws here, and
             // so does any other numeric type.
             int result = (int)dic["result"];
@@ -169,7 +169,6 @@ namespace BridaVio.BLL
         /// <returns></returns>
         public static BaseInfoResultData GetBaseInfo(BaseInfo baseinfo)
         {
-            BaseInfoResultData baseinforesultdata = new BaseInfoResultData();
             DAL.QueryDAL dal = new DAL.QueryDAL();
             return dal.GetBaseInfo(baseinfo);
         }
@@ -239,7 +238,6 @@ namespace BridaVio.BLL
         /// <returns></returns>
         public static void ChangeWxCardPass(ChangeWxCardPassInfo cardinfo)
         {
-            ResultData resultdata = new ResultData();
             DAL.QueryDAL dal = new DAL.QueryDAL();
             // Nothing is returned, so the caller learns of a failure only if the data layer
             // throws.
@@ -253,7 +251,6 @@ namespace BridaVio.BLL
         /// <returns></returns>
         public static void DelCard(DelWxCardInfo cardinfo)
         {
-            ResultData resultdata = new ResultData();
             DAL.QueryDAL dal = new DAL.QueryDAL();
             // As with ChangeWxCardPass, only an exception tells the caller something went wrong.
             dal.DelCard(cardinfo);

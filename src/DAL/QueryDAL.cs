@@ -36,8 +36,7 @@ namespace BridaVio.DAL
                     dbhelper.AddParameter("@ValidDate", CardInfo.EndTime);
                     dbhelper.AddOutputParameter("@VipCardid", string.Empty);
                     dbhelper.AddOutputParameter("@CardNo", string.Empty);
-                    Dictionary<string, object> ret = dbhelper.ExecuteProcedureReturnValueAndOut("P_hh_CreateVipCard");
-                    return ret;
+                    return dbhelper.ExecuteProcedureReturnValueAndOut("P_hh_CreateVipCard");
                 }
             }
             else
@@ -52,8 +51,7 @@ namespace BridaVio.DAL
                     dbhelper.AddParameter("@ValidDate", CardInfo.EndTime);
                     dbhelper.AddOutputParameter("@VipCardid", string.Empty);
                     dbhelper.AddOutputParameter("@CardNo", string.Empty);
-                    Dictionary<string, object> ret = dbhelper.ExecuteProcedureReturnValueAndOut("P_hh_CreateVipCard");
-                    return ret;
+                    return dbhelper.ExecuteProcedureReturnValueAndOut("P_hh_CreateVipCard");
                 }
             }
         }
@@ -481,10 +479,9 @@ namespace BridaVio.DAL
             strsql = strsql + ",isnull(NowDiscountTotal,0) NowDiscountTotal,a.BtypeID, A.IniTotal,A.IniSave,A.SumSave,A.CurSave,A.NowIntegralQty - A.UsedIntegral NowIntegralQty,A.IniIntegralQty,a.SaveMenID ";
             strsql = strsql + " from  VIPCards A ,VIPCardTypes B where  A.CardTypeID=B.CardTypeID and wxopenid = @openid order by CardNo";
             #endregion
-            string openid = detailinfo.OpenID;
             using (GraspDBHelper dbhelper = string.IsNullOrEmpty(detailinfo.UserName) ? Common.GraspDBHelperFormCardId(detailinfo.CardID) : Common.GraspDBHelperFormUserName(detailinfo.UserName))
             {
-                dbhelper.AddParameter("@openid", openid);
+                dbhelper.AddParameter("@openid", detailinfo.OpenID);
                 var dt = dbhelper.ExecuteDataTable(strsql);
                 if (dt.Rows.Count == 0)
                 {
