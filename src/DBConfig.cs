@@ -175,7 +175,7 @@ namespace BridaVio
         {
             // MaxLength limits only typing, so a longer address loaded from the file in Init can
             // still reach this check.
-            if (this.textBoxServer.Text.Length > 128)
+            if (this.textBoxServer.Text.Length > this.textBoxServer.MaxLength)
             {
                 MessageBox.Show("数据库服务器字符长度不能超过128位");
                 return;
