@@ -46,7 +46,7 @@ namespace BridaVio
             RegistryKeyHelper.CreateRegeditItem();
             RegistryKeyHelper.CreateRegeditKey(RegistryKeyHelper.ServerAddressKey, serverAddress);
             RegistryKeyHelper.CreateRegeditKey(RegistryKeyHelper.Version, Assembly.GetExecutingAssembly().GetName().Version.ToString());
-            if (!RegistryKeyHelper.IsRegeditKeyExit(RegistryKeyHelper.GuidKey))
+            if (!RegistryKeyHelper.IsRegeditKeyExist(RegistryKeyHelper.GuidKey))
                 RegistryKeyHelper.CreateRegeditKey(RegistryKeyHelper.GuidKey, Guid.NewGuid().ToString());
             Log.WriteLog("Program", "服务已启动：" + serverAddress, false);
             return hosts;

@@ -386,16 +386,16 @@ namespace BridaVio.DAL
         public VipCardResultData AutoBind(AutoBindInfo autobindinfo)
         {
             VipCardResultData data = new VipCardResultData();           
-            using (GraspDBHelper dbhepler = Common.GraspDBHelperFormCardId(autobindinfo.CardID))
+            using (GraspDBHelper dbhelper = Common.GraspDBHelperFormCardId(autobindinfo.CardID))
             {
-                var dt = dbhepler.ExecuteDataTable(string.Format("SELECT * FROM VIPCards WHERE wxopenid ='{0}'", SqlText(autobindinfo.OpenID)));
+                var dt = dbhelper.ExecuteDataTable(string.Format("SELECT * FROM VIPCards WHERE wxopenid ='{0}'", SqlText(autobindinfo.OpenID)));
                 if (dt.Rows.Count == 1)
                 {
-                    var dt1 = dbhepler.ExecuteDataTable(string.Format("SELECT  wxcardcode  FROM VIPCards WHERE wxopenid ='{0}'", SqlText(autobindinfo.OpenID)));
+                    var dt1 = dbhelper.ExecuteDataTable(string.Format("SELECT  wxcardcode  FROM VIPCards WHERE wxopenid ='{0}'", SqlText(autobindinfo.OpenID)));
                     string code = dt1.Rows[0]["wxcardcode"].ToString();
                     if (string.IsNullOrEmpty(code))
                     {
-                        DataTable dt2 = dbhepler.ExecuteDataTable(string.Format("SELECT w.CardID FROM dbo.VIPCards c  JOIN dbo.WxPublicCardBind w ON w.CardTypeID = c.CardTypeID WHERE c.wxopenid = '{0}'", SqlText(autobindinfo.OpenID)));
+                        DataTable dt2 = dbhelper.ExecuteDataTable(string.Format("SELECT w.CardID FROM dbo.VIPCards c  JOIN dbo.WxPublicCardBind w ON w.CardTypeID = c.CardTypeID WHERE c.wxopenid = '{0}'", SqlText(autobindinfo.OpenID)));
                         if (dt2.Rows.Count == 0)
                         {
                             data.ResultMessage = "您的会员卡类型，商户尚未绑定会员卡，请联系商家处理！";

@@ -87,29 +87,29 @@ namespace BridaVio.Utils
         /// <summary>
         /// 判断键是否存在
         /// </summary>
-        public static bool IsRegeditKeyExit(string Key)
+        public static bool IsRegeditKeyExist(string Key)
         {
-            string[] subkeyNames;
+            string[] valueNames;
             RegistryKey hkml = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-            RegistryKey software = hkml.OpenSubKey(@"SOFTWARE\BridaVio");
+            RegistryKey item = hkml.OpenSubKey(@"SOFTWARE\BridaVio");
             // Checks value names inside the BridaVio item, not subkeys. The item must already
             // exist.
-            subkeyNames = software.GetValueNames();
+            valueNames = item.GetValueNames();
             // 取得该项下所有值的名称的序列，并传递给预定的数组中
-            foreach (string keyName in subkeyNames)
+            foreach (string valueName in valueNames)
 
             // 遍历整个数组  
             {
-                if (keyName == Key)
+                if (valueName == Key)
                 //判断值的名称，如果跟预定义的名称一样，则表示注册表信息已经写入  
                 {
-                    software.Close();
+                    item.Close();
                     hkml.Close();
                     return true;
                 }
             }
 
-            software.Close();
+            item.Close();
             hkml.Close();
             return false;
         }
