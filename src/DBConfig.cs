@@ -162,8 +162,8 @@ namespace BridaVio
             this.textBoxUserID.Text = "sa";
             // The leading backslash is needed because this is appended to the working directory
             // with no separator, so the file is read from one level above the working directory.
-            this.defaultPath = "\\..\\DataBase.dat";
-            Dictionary<string, string> connectData = EncryptHelper.DecryptSplit(EncryptHelper.Decrypt(System.IO.Directory.GetCurrentDirectory() + this.defaultPath));
+            this.defaultPath = DBHelper.SettingsPath;
+            Dictionary<string, string> connectData = DBHelper.SavedSettings();
             // With no saved "Data Source" entry, the server box falls back to the local machine.
             this.textBoxServer.Text = connectData.ContainsKey("Data Source") ? connectData["Data Source"] : "127.0.0.1";
         }
